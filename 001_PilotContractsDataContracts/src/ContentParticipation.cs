@@ -1,0 +1,33 @@
+using System.Runtime.Serialization;
+
+namespace PilotContracts.DataContracts
+{
+    /// <summary>
+    /// The progress of one device on one content item, identified by the pair ContentId and
+    /// DeviceId.
+    /// </summary>
+    [DataContract]
+    public class ContentParticipation
+    {
+        [DataMember]
+        public int ContentId { get; set; }
+
+        [DataMember]
+        public string DeviceId { get; set; }
+
+        [DataMember]
+        public ContentParticipationState State { get; set; }
+    }
+
+    [DataContract]
+    public enum ContentParticipationState
+    {
+        /// <summary>
+        /// Values start at 1, so a state left at the default 0 matches no named member.
+        /// </summary>
+        Started = 1,
+        InProgress = 2,
+        Completed = 3,
+        Failed = 4
+    }
+}

@@ -1,0 +1,37 @@
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+
+namespace PilotsHubApp.DependencyProperties
+{
+    public class WebViewStringDependency
+    {
+        /// <summary>
+        /// The attached property is registered under the name "HtmlString", so XAML must use that
+        /// name together with these Get/Set accessors.
+        /// </summary>
+        public static readonly DependencyProperty HtmlProperty =
+            DependencyProperty.RegisterAttached("HtmlString", typeof(string), typeof(WebViewStringDependency),
+            new PropertyMetadata(null, OnStringHtmlChanged));
+
+        public static string GetHtmlString(DependencyObject dependencyObject)
+        {
+            return dependencyObject.GetValue(HtmlProperty) as string;
+        }
+
+        public static void SetHtmlString(DependencyObject dependencyObject, string value)
+        {
+            dependencyObject.SetValue(HtmlProperty, value);
+        }
+
+        private static void OnStringHtmlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArgs)
+        {
+            var view = dependencyObject as WebView;
+            // The property can be attached to any element, but only a WebView reacts to it.
+            if (view == null) return;
+            // A null value still navigates, to an empty page, so clearing the binding clears the
+            // displayed content.
+            var contentStr = eventArgs.NewValue == null ? string.Empty : eventArgs.NewValue.ToString();
+            view.NavigateToString(contentStr);
+        }
+    }
+}
