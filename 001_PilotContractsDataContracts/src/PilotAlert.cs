@@ -24,7 +24,7 @@ namespace PilotContracts.DataContracts
     public enum AnnouncementType
     {
         Alert,
-        Standard,
-        Featured
+        Announcement,
+        FeaturedAnnouncement
     }
 }

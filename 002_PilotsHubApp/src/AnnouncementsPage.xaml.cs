@@ -25,7 +25,7 @@ namespace PilotsHubApp
         {
             this.InitializeComponent();
 
-            var announceType = PilotContracts.DataContracts.AnnouncementType.Announcements;
+            var announceType = PilotContracts.DataContracts.AnnouncementType.Announcement;
             // Always built as announcements; the alert view is chosen later from the navigation
             // parameter.
             viewModel = new AnnouncementsHubViewModel(announceType);
@@ -63,7 +63,7 @@ namespace PilotsHubApp
         {
             // Defaults to announcements when there is no parameter, the parameter is not a
             // dictionary, or it has no "AnnouncementType" key.
-            PilotContracts.DataContracts.AnnouncementType annType = PilotContracts.DataContracts.AnnouncementType.Announcements;
+            PilotContracts.DataContracts.AnnouncementType annType = PilotContracts.DataContracts.AnnouncementType.Announcement;
             IDictionary<string, Object> parameters = null;
 
             if (e.Parameter != null)

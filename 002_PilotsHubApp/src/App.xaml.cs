@@ -1,6 +1,5 @@
 using PilotsHubApp.Common;
 using PilotsHubApp.DataModel;
-using PilotsHubApp.DataModel.ApplicationModel;
 using System;
 using System.Threading.Tasks;
 using Windows.ApplicationModel;
@@ -153,7 +152,7 @@ namespace PilotsHubApp
             rootFrame.Navigated -= this.RootFrame_FirstNavigated;
         }
 
-        private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+        private void OnUnhandledException(object sender, Windows.UI.Xaml.UnhandledExceptionEventArgs e)
         {
             AppLogger.LogCrash(e.Exception);
             // The crash entry is flushed right away because the process may end before any later

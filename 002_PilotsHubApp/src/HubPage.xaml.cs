@@ -2,9 +2,7 @@ using PilotContracts.DataContracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;
-using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
@@ -58,8 +56,8 @@ namespace PilotsHubApp
                     var service = new ResourcePilotServiceMock();
 
                     this.DataContext = this.viewModel = new MainPageViewModel(
-                        new AnnouncementsHubViewModel(AnnouncementType.Featured, service),
-                        new AnnouncementsHubViewModel(AnnouncementType.All, service),
+                        new AnnouncementsHubViewModel(AnnouncementType.Announcement, service),
+                        new AnnouncementsHubViewModel(AnnouncementType.Alert, service),
                         new QuestsHubViewModel(service),
                         new ResourcesHubViewModel(service)
                     );
@@ -210,8 +208,7 @@ namespace PilotsHubApp
 
         private void AllAlerts_ButtonClick(object sender, RoutedEventArgs e)
         {
-            // This passes AnnouncementType.All. The "see all" link below passes Featured.
-            NavigateToAnnouncementsPage(AnnouncementType.All);
+            NavigateToAnnouncementsPage(AnnouncementType.Alert);
         }
 
         private void Featured_ButtonClick(object sender, RoutedEventArgs e)
@@ -258,26 +255,40 @@ namespace PilotsHubApp
         private void ResourceBlog_OnClick(object sender, RoutedEventArgs e)
         {
             AppLogger.LogResourceClickedEvent("Blog");
+            LaunchResourceLink(this.viewModel.ResourcesHubViewModel.InsiderBlogLink);
         }
 
         private void ResourcePrivacy_OnClick(object sender, RoutedEventArgs e)
         {
             AppLogger.LogResourceClickedEvent("Privacy");
+            LaunchResourceLink(this.viewModel.ResourcesHubViewModel.PrivacyStatementLink);
         }
 
         private void ResourceTerms_OnClick(object sender, RoutedEventArgs e)
         {
             AppLogger.LogResourceClickedEvent("Terms");
+            LaunchResourceLink(this.viewModel.ResourcesHubViewModel.TermsOfUseLink);
         }
 
 
+        private void LaunchResourceLink(string link)
+        {
+            // A link the settings leave blank launches nothing.
+            if (!string.IsNullOrWhiteSpace(link))
+            {
+                var ignore = Launcher.LaunchUriAsync(new Uri(link));
+            }
+        }
+
         private void Participation_ButtonClick(object sender, RoutedEventArgs e)
         {
+            this.viewModel.RateTheBuildCommand.Execute(null);
+            this.Frame.Navigate(typeof(ParticipationPage));
         }
 
         private void AllAnnouncements_ButtonClick(object sender, RoutedEventArgs e)
         {
-            NavigateToAnnouncementsPage(AnnouncementType.Featured);
+            NavigateToAnnouncementsPage(AnnouncementType.Announcement);
         }
 
         private void NavigateToAnnouncementsPage(AnnouncementType announcementType)

@@ -11,6 +11,13 @@ namespace PilotsHubApp.Common
     /// </summary>
     public class HandHyperlinkButton : HyperlinkButton
     {
+        public HandHyperlinkButton()
+        {
+            this.PointerEntered += this.HandHyperlinkButton_PointerEntered;
+            this.PointerExited += this.HandHyperlinkButton_PointerExited;
+            this.LostFocus += this.HandHyperlinkButton_LostFocus;
+        }
+
         private void HandHyperlinkButton_LostFocus(object sender, RoutedEventArgs e)
         {
             // Focus loss also resets the cursor, so a hand cursor does not stay set when the

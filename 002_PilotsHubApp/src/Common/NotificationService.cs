@@ -7,7 +7,6 @@ using Microsoft.WindowsAzure.Messaging;
 
 using PilotsHubApp.DataModel;
 using PilotContracts.DataContracts;
-using PilotsHubApp.AzureClient;
 
 namespace PilotsHubApp.Common
 {

@@ -1,4 +1,4 @@
-using Microsoft.Diagnostics.Tracing;
+using System.Diagnostics.Tracing;
 using PilotsHubApp.DataModel;
 using System;
 using System.Collections.Concurrent;

@@ -1,10 +1,8 @@
-using PilotsHubApp.DataModel.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using Windows.ApplicationModel.Background;
 
 namespace PilotsHubApp.DataModel
 {

@@ -1,11 +1,8 @@
-using Windows.UI.Xaml;
-using Windows.UI.Xaml.Controls;
 using PilotContracts.DataContracts;
 
 using PilotsHubApp.DataModel;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using System.Windows;
 
 namespace PilotsHubApp.DataModel
 {

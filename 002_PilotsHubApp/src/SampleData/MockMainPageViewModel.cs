@@ -9,11 +9,11 @@ namespace PilotsHubApp.SampleData
     public class MockMainPageViewModel : MainPageViewModel
     {
         /// <summary>
-        /// Arguments go in the same order as the base constructor: the alert model, then the
-        /// announcement model, then quests and resources.
+        /// Arguments go in the same order as the base constructor: the announcement model, then
+        /// the alert model, then quests and resources.
         /// </summary>
-        public MockMainPageViewModel () : base( new MockAnnouncementsHubViewModel (AnnouncementType.Alert), 
-                                                            new MockAnnouncementsHubViewModel (AnnouncementType.Announcement),
+        public MockMainPageViewModel () : base( new MockAnnouncementsHubViewModel (AnnouncementType.Announcement), 
+                                                            new MockAnnouncementsHubViewModel (AnnouncementType.Alert),
                                                             new MockQuestViewModel (),
                                                             new MockResourceHubViewModel()
             )

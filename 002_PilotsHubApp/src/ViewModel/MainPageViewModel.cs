@@ -18,10 +18,10 @@ namespace PilotsHubApp.ViewModel
     public class MainPageViewModel : LoadingViewModel
     {
         /// <summary>
-        /// Builds the four section view models with their default constructors; the Alert-typed one
-        /// is passed first.
+        /// Builds the four section view models with their default constructors, in the order the
+        /// constructor below takes them.
         /// </summary>
-        public MainPageViewModel () : this( new AnnouncementsHubViewModel (AnnouncementType.Alert), new AnnouncementsHubViewModel (AnnouncementType.Announcement), new QuestsHubViewModel (), new ResourcesHubViewModel ())
+        public MainPageViewModel () : this( new AnnouncementsHubViewModel (AnnouncementType.Announcement), new AnnouncementsHubViewModel (AnnouncementType.Alert), new QuestsHubViewModel (), new ResourcesHubViewModel ())
         {}
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using PilotsHubApp.DataModel;
 using PilotsHubApp.ErrorHandling;
-using PilotsHubApp.Localization;
 
 namespace PilotsHubApp.ViewModel.Common
 {

@@ -1,5 +1,4 @@
 using PilotsHubApp.ErrorHandling;
-using PilotsHubApp.Localization;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

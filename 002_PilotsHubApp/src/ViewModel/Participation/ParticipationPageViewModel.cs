@@ -25,7 +25,8 @@ namespace PilotsHubApp.ViewModel.Participation
         {
             // Loading ends whether the navigation succeeded or failed.
             State = LoadingState.Complete;
-            if (_webviewInit)
+            // Only the first navigation, the portal itself, decides the error.
+            if (!_webviewInit)
             {
                 WebViewError = !success;
                 _webviewInit = true;

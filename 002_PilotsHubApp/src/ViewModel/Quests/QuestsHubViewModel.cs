@@ -28,6 +28,7 @@ namespace PilotsHubApp.ViewModel.Quests
         public QuestsHubViewModel()
         {
             _onResumedHandler = OnResumedHandler;
+            ApplicationModel.RegisterOnResumedHandler(_onResumedHandler);
         }
 
         /// <summary>

@@ -37,6 +37,7 @@ namespace PilotsHubApp.ViewModel.Resources
         public ResourcesHubViewModel()
         {
             _onResumedHandler = OnResumedHandler;
+            ApplicationModel.RegisterOnResumedHandler(_onResumedHandler);
 
             IsInternal = false;
         }

@@ -1,4 +1,3 @@
-using Microsoft.WindowsAzure.Messaging.Managed;
 using PilotContracts.DataContracts;
 using PilotsHubApp.Common;
 using PilotsHubApp.ErrorHandling;
