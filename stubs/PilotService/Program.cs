@@ -99,9 +99,10 @@ namespace PilotServiceStub
                 }
                 catch (Exception e)
                 {
+                    // Most likely the client went away while the answer was being written.
                     Console.Error.WriteLine(e);
                     status = 500;
-                    TryWriteStatus(context.Response, status);
+                    context.Response.Abort();
                 }
                 Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, context.Request.RawUrl, status);
                 Console.Out.Flush();
@@ -120,29 +121,29 @@ namespace PilotServiceStub
 
             if (endpoint != "allannouncements" && endpoint != "quests" && endpoint != "usersettings")
             {
-                return WriteStatus(response, 404);
+                return Respond(response, 404);
             }
             if (request.HttpMethod != "GET")
             {
                 response.AddHeader("Allow", "GET");
-                return WriteStatus(response, 405);
+                return Respond(response, 405);
             }
 
             Pilot pilot = FindPilot(request.Headers["Authorization"], data);
             if (pilot == null)
             {
                 response.AddHeader("WWW-Authenticate", "Bearer");
-                return WriteStatus(response, 401);
+                return Respond(response, 401);
             }
 
             switch (endpoint)
             {
                 case "allannouncements":
-                    return WriteJson(response, typeof(PilotAlert[]), data.Announcements ?? new PilotAlert[0]);
+                    return Respond(response, 200, typeof(PilotAlert[]), data.Announcements ?? new PilotAlert[0]);
                 case "quests":
-                    return WriteJson(response, typeof(PilotQuest[]), data.Quests ?? new PilotQuest[0]);
+                    return Respond(response, 200, typeof(PilotQuest[]), data.Quests ?? new PilotQuest[0]);
                 default:
-                    return WriteJson(response, typeof(UserSettings), pilot.Settings ?? new UserSettings());
+                    return Respond(response, 200, typeof(UserSettings), pilot.Settings ?? new UserSettings());
             }
         }
 
@@ -162,38 +163,25 @@ namespace PilotServiceStub
                 !string.IsNullOrEmpty(p.Account) && string.Equals(p.Account, ticket, StringComparison.OrdinalIgnoreCase));
         }
 
-        private static int WriteJson(HttpListenerResponse response, Type type, object value)
+        /// <summary>
+        /// Sends the status, with the value written by DataContractJsonSerializer as the body when a
+        /// type is given, and returns the status.
+        /// </summary>
+        private static int Respond(HttpListenerResponse response, int status, Type type = null, object value = null)
         {
             using (MemoryStream body = new MemoryStream())
             {
-                new DataContractJsonSerializer(type).WriteObject(body, value);
-                response.StatusCode = 200;
-                response.ContentType = "application/json";
+                if (type != null)
+                {
+                    new DataContractJsonSerializer(type).WriteObject(body, value);
+                    response.ContentType = "application/json";
+                }
+                response.StatusCode = status;
                 response.ContentLength64 = body.Length;
                 response.OutputStream.Write(body.GetBuffer(), 0, (int)body.Length);
             }
             response.Close();
-            return 200;
-        }
-
-        private static int WriteStatus(HttpListenerResponse response, int status)
-        {
-            response.StatusCode = status;
-            response.ContentLength64 = 0;
-            response.Close();
             return status;
-        }
-
-        private static void TryWriteStatus(HttpListenerResponse response, int status)
-        {
-            try
-            {
-                WriteStatus(response, status);
-            }
-            catch (Exception)
-            {
-                // The response may already be sent or closed.
-            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Windows.Storage.FileProperties;
+using IOPath = System.IO.Path;
 
 namespace Windows.Storage
 {
@@ -153,7 +154,7 @@ namespace Windows.Storage
         /// <summary>The path for a new item of that name; FailIfExists throws when it is taken.</summary>
         private string Target(string desiredName, CreationCollisionOption option)
         {
-            var path = System.IO.Path.Combine(Path, desiredName);
+            var path = IOPath.Combine(Path, desiredName);
             if (!Exists(path))
             {
                 return path;
@@ -164,11 +165,11 @@ namespace Windows.Storage
             }
             if (option == CreationCollisionOption.GenerateUniqueName)
             {
-                var name = System.IO.Path.GetFileNameWithoutExtension(desiredName);
-                var extension = System.IO.Path.GetExtension(desiredName);
+                var name = IOPath.GetFileNameWithoutExtension(desiredName);
+                var extension = IOPath.GetExtension(desiredName);
                 for (var i = 2; Exists(path); i++)
                 {
-                    path = System.IO.Path.Combine(Path, name + " (" + i + ")" + extension);
+                    path = IOPath.Combine(Path, name + " (" + i + ")" + extension);
                 }
             }
             return path;
