@@ -99,10 +99,6 @@ namespace Windows.Storage
             return Completed(() =>
             {
                 var path = Target(desiredName, options);
-                if (options == CreationCollisionOption.ReplaceExisting && Directory.Exists(path))
-                {
-                    Directory.Delete(path, true);
-                }
                 Directory.CreateDirectory(path);
                 return new StorageFolder(path);
             });
@@ -151,7 +147,7 @@ namespace Windows.Storage
             });
         }
 
-        /// <summary>The path for a new item of that name; FailIfExists throws when it is taken.</summary>
+        /// <summary>The path for an item of that name; FailIfExists throws when it is taken.</summary>
         private string Target(string desiredName, CreationCollisionOption option)
         {
             var path = IOPath.Combine(Path, desiredName);
@@ -162,15 +158,6 @@ namespace Windows.Storage
             if (option == CreationCollisionOption.FailIfExists)
             {
                 throw new IOException("Cannot create '" + path + "' because it already exists.");
-            }
-            if (option == CreationCollisionOption.GenerateUniqueName)
-            {
-                var name = IOPath.GetFileNameWithoutExtension(desiredName);
-                var extension = IOPath.GetExtension(desiredName);
-                for (var i = 2; Exists(path); i++)
-                {
-                    path = IOPath.Combine(Path, name + " (" + i + ")" + extension);
-                }
             }
             return path;
         }

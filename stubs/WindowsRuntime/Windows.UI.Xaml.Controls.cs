@@ -161,8 +161,6 @@ namespace Windows.UI.Xaml.Controls
 
     public class HyperlinkButton : ButtonBase
     {
-        /// <summary>The uri a tap launches, after Click and the command.</summary>
-        public Uri NavigateUri { get; set; }
     }
 
     public class ListView : Control

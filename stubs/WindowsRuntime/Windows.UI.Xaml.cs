@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Windows.ApplicationModel;
 using Windows.ApplicationModel.Activation;
 using Windows.Phone.UI.Input;
-using Windows.System;
 using Windows.UI.Core;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
@@ -472,11 +471,6 @@ namespace Windows.UI.Xaml
                 if (command != null && command.CanExecute(null))
                 {
                     command.Execute(null);
-                }
-                var link = button as HyperlinkButton;
-                if (link?.NavigateUri != null)
-                {
-                    Launcher.LaunchUriAsync(link.NavigateUri);
                 }
             }
             else if (list != null)
