@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -13,34 +15,39 @@ using Xunit;
 
 namespace PilotsHubApp.Tests
 {
-    /// <summary>
-    /// The pilot service replacement, started as the README starts it, on a free port of this machine.
-    /// </summary>
+    /// <summary>The pilot service replacement, started as the README starts it, on a free port.</summary>
     public sealed class ServiceProcess : IDisposable
     {
-        public static readonly string SampleData = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "PilotService", "sample-data.json");
+        private static readonly string SampleData = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "PilotService", "sample-data.json");
 
         private readonly Process process;
         private readonly StringBuilder output = new StringBuilder();
+        private readonly string dataFile;
 
-        public ServiceProcess(string dataFile = null)
+        public ServiceProcess(Func<string, string> editData = null)
         {
-            Port = FreePort();
-            process = Processes.Start("PilotService.dll", new[] { "http://127.0.0.1:" + Port + "/", dataFile ?? SampleData }, null, output);
-            Processes.WaitFor(output, o => o.Contains("listening on"), "the service to listen");
+            if (editData != null)
+            {
+                dataFile = Path.GetTempFileName();
+                File.WriteAllText(dataFile, editData(File.ReadAllText(SampleData)));
+            }
+            int port = FreePort();
+            Endpoint = "http://127.0.0.1:" + port + "/PilotService.svc/";
+            process = Processes.Start(null, output, "PilotService.dll", "http://127.0.0.1:" + port + "/", dataFile ?? SampleData);
+            Processes.Until(() => Processes.Text(output).Contains("listening on"), () => "The service did not listen: " + Processes.Text(output));
         }
 
-        public int Port { get; private set; }
+        public string Endpoint { get; private set; }
 
-        public string Endpoint
+        /// <summary>How many request lines (printed after answering) hold the text.</summary>
+        public int Count(string text)
         {
-            get { return "http://127.0.0.1:" + Port + "/PilotService.svc/"; }
+            return Processes.Text(output).Split('\n').Count(line => line.StartsWith("GET ") && line.Contains(text));
         }
 
-        /// <summary>The lines the service printed, one per request answered.</summary>
-        public string[] Requests
+        public void WaitForRequests(string text, int count)
         {
-            get { return Processes.Lines(output).Where(line => line.StartsWith("GET ")).ToArray(); }
+            Processes.Until(() => Count(text) >= count, () => "Fewer than " + count + " requests for " + text + ":\n" + Processes.Text(output));
         }
 
         public static int FreePort()
@@ -55,62 +62,60 @@ namespace PilotsHubApp.Tests
         public void Dispose()
         {
             Processes.Stop(process);
+            if (dataFile != null)
+            {
+                File.Delete(dataFile);
+            }
         }
     }
 
     /// <summary>
-    /// The app, started as the README starts it, with its own data folder and configuration; the test
-    /// types the host's commands and reads what it prints.
+    /// The app, started as the README starts it, with its own data folder and configuration, against the
+    /// service (a closed port without one), which it stops when it ends.
     /// </summary>
     public sealed class AppProcess : IDisposable
     {
+        /// <summary>The host's answer to a line sent after a command: it runs them in order.</summary>
+        private const string Synced = "unknown command: sync";
+
         private Process process;
         private readonly StringBuilder output = new StringBuilder();
         private readonly Dictionary<string, string> environment;
+        private readonly string dataHome;
 
-        public AppProcess(string configuration, string account = "pilot@example.com", string buildLab = "10.0.x64fre.pilot.141214-1200", string dataHome = null)
+        public AppProcess(ServiceProcess service, string account = "pilot@example.com", string buildLab = "10.0.x64fre.pilot.141214-1200",
+            string network = "Connected", string mockData = null, string participation = null)
         {
-            DataHome = dataHome ?? Directory.CreateTempSubdirectory("pilotshub").FullName;
+            Service = service;
+            dataHome = Directory.CreateTempSubdirectory("pilotshub").FullName;
             Directory.CreateDirectory(LocalFolder);
-            if (configuration != null)
-            {
-                File.WriteAllText(Path.Combine(LocalFolder, "ApplicationConfiguration.xml"), configuration);
-            }
+            // Members in the order DataContractSerializer reads them.
+            File.WriteAllText(Path.Combine(LocalFolder, "ApplicationConfiguration.xml"),
+                "<ApplicationConfiguration xmlns=\"http://schemas.datacontract.org/2004/07/PilotsHubApp.DataModel\">"
+                + "<InitialNetworkStatus>" + network + "</InitialNetworkStatus>"
+                + (mockData == null ? "" : "<MockData>" + mockData + "</MockData>")
+                + (participation == null ? "" : "<ParticipationPortalAddress>" + participation + "</ParticipationPortalAddress>")
+                + "<ServiceEndpointIdentity>" + (service == null ? "http://127.0.0.1:" + ServiceProcess.FreePort() + "/" : service.Endpoint) + "</ServiceEndpointIdentity>"
+                + "</ApplicationConfiguration>");
             environment = new Dictionary<string, string>
             {
-                { "XDG_DATA_HOME", DataHome },
+                { "XDG_DATA_HOME", dataHome },
                 { "ONLINEID_ACCOUNT", account },
                 { "BUILDLABEX", buildLab },
             };
-            process = Processes.Start("PilotsHubApp.dll", new string[0], environment, output);
+            process = Processes.Start(environment, output, "PilotsHubApp.dll");
         }
 
-        public string DataHome { get; private set; }
+        public ServiceProcess Service { get; private set; }
 
         public string LocalFolder
         {
-            get { return Path.Combine(DataHome, "Packages", "PilotsHubApp", "LocalState"); }
-        }
-
-        public string TempFolder
-        {
-            get { return Path.Combine(DataHome, "Packages", "PilotsHubApp", "TempState"); }
+            get { return Path.Combine(dataHome, "Packages", "PilotsHubApp", "LocalState"); }
         }
 
         public string Output
         {
-            get { lock (output) { return output.ToString(); } }
-        }
-
-        /// <summary>The app's configuration file, members in the order DataContractSerializer reads them.</summary>
-        public static string Configuration(string endpoint, string network = "Connected", string mockData = null, string participation = null)
-        {
-            return "<ApplicationConfiguration xmlns=\"http://schemas.datacontract.org/2004/07/PilotsHubApp.DataModel\">"
-                + "<InitialNetworkStatus>" + network + "</InitialNetworkStatus>"
-                + (mockData == null ? "" : "<MockData>" + mockData + "</MockData>")
-                + (participation == null ? "" : "<ParticipationPortalAddress>" + participation + "</ParticipationPortalAddress>")
-                + "<ServiceEndpointIdentity>" + endpoint + "</ServiceEndpointIdentity>"
-                + "</ApplicationConfiguration>";
+            get { return Processes.Text(output); }
         }
 
         public void Send(string command)
@@ -119,87 +124,154 @@ namespace PilotsHubApp.Tests
             process.StandardInput.Flush();
         }
 
-        /// <summary>
-        /// Sends the command until what it prints satisfies the condition (the app loads in the
-        /// background); returns that output.
-        /// </summary>
-        public string Until(Func<string, bool> condition, string command = "show")
+        /// <summary>Sends the command and waits until the host has run it; returns what the app printed meanwhile.</summary>
+        public string Run(string command)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (true)
-            {
-                int mark = Output.Length;
-                Send(command);
-                Thread.Sleep(300);
-                string printed = Output.Substring(mark);
-                if (condition(printed))
-                {
-                    return printed;
-                }
-                Assert.True(DateTime.UtcNow < deadline, "The app never printed what was awaited after '" + command + "'. It printed:\n" + Output);
-            }
+            int mark = Output.Length;
+            Send(command);
+            Send("sync");
+            int end = -1;
+            Processes.Until(() => (end = Output.IndexOf(Synced, mark, StringComparison.Ordinal)) >= 0, () => "'" + command + "' did not run:\n" + Output);
+            return Output.Substring(mark, end - mark);
         }
 
-        /// <summary>Waits until all the app printed satisfies the condition.</summary>
+        /// <summary>Shows the page until it satisfies the condition (the app loads in the background).</summary>
+        public Screen Show(Func<Screen, bool> condition = null)
+        {
+            Screen screen = null;
+            Processes.Until(() => (screen = Screen.Parse(Run("show"))) != null && (condition == null || condition(screen)),
+                () => "Not shown:\n" + Output);
+            return screen;
+        }
+
         public string WaitFor(Func<string, bool> condition, string what)
         {
-            return Processes.WaitFor(output, condition, what);
+            Processes.Until(() => condition(Output), () => "No " + what + ":\n" + Output);
+            return Output;
         }
 
-        /// <summary>Quits and waits for the app to end; returns its exit code.</summary>
-        public int Quit()
+        public int WaitForExit()
         {
-            if (!process.HasExited)
-            {
-                Send("quit");
-            }
-            Assert.True(process.WaitForExit(20000), "The app did not end");
+            Assert.True(process.WaitForExit(20000), "The app did not end:\n" + Output);
             process.WaitForExit();
             return process.ExitCode;
         }
 
-        /// <summary>Starts the app again on the same data folder.</summary>
+        /// <summary>Quits, then starts the app again on the same data folder.</summary>
         public void Restart()
         {
-            Quit();
-            process = Processes.Start("PilotsHubApp.dll", new string[0], environment, output);
+            Send("quit");
+            WaitForExit();
+            process = Processes.Start(environment, output, "PilotsHubApp.dll");
         }
 
         public string ReadLog(string fileName)
         {
-            var files = Directory.GetFiles(TempFolder, fileName, SearchOption.AllDirectories);
-            return string.Join("\n", files.Select(File.ReadAllText));
+            var folder = Path.Combine(dataHome, "Packages", "PilotsHubApp", "TempState");
+            return !Directory.Exists(folder) ? "" : string.Join("\n", Directory.GetFiles(folder, fileName, SearchOption.AllDirectories).Select(File.ReadAllText));
+        }
+
+        /// <summary>Waits until the log files of that name hold the text (the app flushes its log every 500 ms).</summary>
+        public string WaitForLog(string fileName, string text)
+        {
+            Processes.Until(() => ReadLog(fileName).Contains(text), () => fileName + " never held '" + text + "':\n" + ReadLog(fileName));
+            return ReadLog(fileName);
         }
 
         public void Dispose()
         {
             Processes.Stop(process);
-            Directory.Delete(DataHome, true);
+            Service?.Dispose();
+            Directory.Delete(dataHome, true);
+        }
+    }
+
+    /// <summary>What `show` printed: the page's name, its named texts ("name: text" lines) and its data as JSON.</summary>
+    public sealed class Screen
+    {
+        private JsonElement data;
+
+        public string Page { get; private set; }
+
+        public Dictionary<string, string> Texts { get; private set; }
+
+        /// <summary>The hub with announcements, alerts, quests and the pilot's settings loaded.</summary>
+        public bool HubLoaded
+        {
+            get
+            {
+                return Page == "HubPage" && Get("ResourcesHubViewModel.UserSettings").ValueKind == JsonValueKind.Object
+                    && new[] { "AnnouncementsHubViewModel.Announcements", "AlertsHubViewModel.Announcements", "QuestsHubViewModel.Quests" }.All(list => Titles(list).Any());
+            }
+        }
+
+        /// <summary>The data at a dotted path: a string as it is, other values as JSON, null when not there.</summary>
+        public string Value(string path)
+        {
+            var element = Get(path);
+            return element.ValueKind == JsonValueKind.String ? element.GetString()
+                : element.ValueKind == JsonValueKind.Undefined ? null : element.GetRawText();
+        }
+
+        public string[] Titles(string path)
+        {
+            var list = Get(path);
+            return list.ValueKind != JsonValueKind.Array ? new string[0] : list.EnumerateArray().Select(item => item.GetProperty("Title").GetString()).ToArray();
+        }
+
+        /// <summary>Null unless the text holds one whole `show`.</summary>
+        public static Screen Parse(string printed)
+        {
+            var lines = printed.Split('\n').Select(line => line.TrimEnd('\r')).ToList();
+            int json = lines.FindIndex(line => line == "{" || line == "null");
+            int page = json < 1 ? -1 : lines.FindLastIndex(json - 1, line => Regex.IsMatch(line, @"^\w+$"));
+            if (page < 0)
+            {
+                return null;
+            }
+            var texts = lines.Skip(page + 1).Take(json - page - 1).Where(line => line.Contains(": "))
+                .ToDictionary(line => line.Substring(0, line.IndexOf(": ")), line => line.Substring(line.IndexOf(": ") + 2));
+            try
+            {
+                using (var document = JsonDocument.Parse(string.Join("\n", lines.Skip(json))))
+                {
+                    return new Screen { Page = lines[page], Texts = texts, data = document.RootElement.Clone() };
+                }
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private JsonElement Get(string path)
+        {
+            var element = data;
+            foreach (var name in path.Split('.'))
+            {
+                if (element.ValueKind != JsonValueKind.Object || !element.TryGetProperty(name, out element))
+                {
+                    return default(JsonElement);
+                }
+            }
+            return element;
         }
     }
 
     internal static class Processes
     {
-        public static Process Start(string assembly, string[] args, IDictionary<string, string> environment, StringBuilder output)
+        public static Process Start(IDictionary<string, string> environment, StringBuilder output, string assembly, params string[] args)
         {
-            var info = new ProcessStartInfo("dotnet")
+            var info = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, assembly) }.Concat(args))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, assembly));
-            foreach (var arg in args)
+            foreach (var pair in environment ?? new Dictionary<string, string>())
             {
-                info.ArgumentList.Add(arg);
-            }
-            if (environment != null)
-            {
-                foreach (var pair in environment)
-                {
-                    info.Environment[pair.Key] = pair.Value;
-                }
+                info.Environment[pair.Key] = pair.Value;
             }
             var process = new Process { StartInfo = info };
             DataReceivedEventHandler append = (sender, e) =>
@@ -220,30 +292,22 @@ namespace PilotsHubApp.Tests
             return process;
         }
 
-        public static string WaitFor(StringBuilder output, Func<string, bool> condition, string what)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (true)
-            {
-                string text;
-                lock (output)
-                {
-                    text = output.ToString();
-                }
-                if (condition(text))
-                {
-                    return text;
-                }
-                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what + ". Printed:\n" + text);
-                Thread.Sleep(100);
-            }
-        }
-
-        public static string[] Lines(StringBuilder output)
+        public static string Text(StringBuilder output)
         {
             lock (output)
             {
-                return output.ToString().Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
+                return output.ToString();
+            }
+        }
+
+        /// <summary>Polls the condition for 20 s; then fails with the message.</summary>
+        public static void Until(Func<bool> condition, Func<string> failure)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, failure());
+                Thread.Sleep(100);
             }
         }
 
