@@ -26,7 +26,6 @@ namespace PilotsHubApp
             this.DataContext = viewModel;
 
             ParticipationHead.Text = _resourceLoader.GetString("ParticipationHead/Text");
-            ParticipationError.Text = _resourceLoader.GetString("ParticipationError/Text");
 
             this.navigationHelper = new NavigationHelper(this);
         }

@@ -24,7 +24,6 @@ namespace PilotsHubApp
             viewModel = new QuestPageViewModel();
             this.DataContext = viewModel;
 
-            QuestCompleted.Text = _resourceLoader.GetString("QuestCompleted/Text");
             SubmitQuestButton.Content = _resourceLoader.GetString("SubmitQuestButton/Content");
 
             this.navigationHelper = new NavigationHelper(this);
