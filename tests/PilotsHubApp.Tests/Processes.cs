@@ -94,7 +94,8 @@ namespace PilotsHubApp.Tests
                 "<ApplicationConfiguration xmlns=\"http://schemas.datacontract.org/2004/07/PilotsHubApp.DataModel\">"
                 + "<InitialNetworkStatus>" + network + "</InitialNetworkStatus>"
                 + (mockData == null ? "" : "<MockData>" + mockData + "</MockData>")
-                + (participation == null ? "" : "<ParticipationPortalAddress>" + participation + "</ParticipationPortalAddress>")
+                // The portal is on this machine too: by default a closed port.
+                + "<ParticipationPortalAddress>" + (participation ?? "http://127.0.0.1:" + ServiceProcess.FreePort() + "/") + "</ParticipationPortalAddress>"
                 + "<ServiceEndpointIdentity>" + (service == null ? "http://127.0.0.1:" + ServiceProcess.FreePort() + "/" : service.Endpoint) + "</ServiceEndpointIdentity>"
                 + "</ApplicationConfiguration>");
             environment = new Dictionary<string, string>
