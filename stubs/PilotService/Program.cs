@@ -91,12 +91,6 @@ namespace PilotServiceStub
                 {
                     status = Answer(context, data);
                 }
-                catch (ObjectDisposedException)
-                {
-                    // HttpListener already answered the request itself, e.g. 411 for a POST without
-                    // a length.
-                    status = context.Response.StatusCode;
-                }
                 catch (Exception e)
                 {
                     // Most likely the client went away while the answer was being written.
@@ -123,16 +117,9 @@ namespace PilotServiceStub
             {
                 return Respond(response, 404);
             }
-            if (request.HttpMethod != "GET")
-            {
-                response.AddHeader("Allow", "GET");
-                return Respond(response, 405);
-            }
-
             Pilot pilot = FindPilot(request.Headers["Authorization"], data);
             if (pilot == null)
             {
-                response.AddHeader("WWW-Authenticate", "Bearer");
                 return Respond(response, 401);
             }
 

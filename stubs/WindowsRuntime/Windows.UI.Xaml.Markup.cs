@@ -1,4 +1,4 @@
-// Stand-in for the Windows Runtime: what the stand-in XAML compiler's InitializeComponent records of a
+// Stands in for the Windows Runtime: what the stand-in XAML compiler's InitializeComponent records of a
 // page's markup, so the host can find the named and wired elements (the real platform keeps a visual tree).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using Microsoft.CodeAnalysis;
@@ -246,48 +247,11 @@ namespace XamlCompiler
             return false;
         }
 
-        /// <summary>The path of {Binding X}, {Binding Path=X} or {Binding X, Converter=...}; "" for {Binding}; null for anything else.</summary>
+        /// <summary>The path of {Binding X} or {Binding Path=X, ...}; "" for {Binding}; null for anything else.</summary>
         private static string BindingPath(string value)
         {
-            value = value.Trim();
-            if (!value.StartsWith("{Binding", StringComparison.Ordinal) || !value.EndsWith("}", StringComparison.Ordinal))
-            {
-                return null;
-            }
-            var inner = value.Substring("{Binding".Length, value.Length - "{Binding".Length - 1);
-            if (inner.Length > 0 && !char.IsWhiteSpace(inner[0]))
-            {
-                return null;
-            }
-            var path = "";
-            var depth = 0;
-            var start = 0;
-            for (var i = 0; i <= inner.Length; i++)
-            {
-                if (i == inner.Length || (inner[i] == ',' && depth == 0))
-                {
-                    var part = inner.Substring(start, i - start).Trim();
-                    var equals = part.IndexOf('=');
-                    if (equals < 0 && part.Length > 0)
-                    {
-                        path = part;
-                    }
-                    else if (equals > 0 && part.Substring(0, equals).Trim() == "Path")
-                    {
-                        path = part.Substring(equals + 1).Trim();
-                    }
-                    start = i + 1;
-                }
-                else if (inner[i] == '{')
-                {
-                    depth++;
-                }
-                else if (inner[i] == '}')
-                {
-                    depth--;
-                }
-            }
-            return path;
+            var match = Regex.Match(value.Trim(), @"^\{Binding(?:\s+(?:Path=)?([\w.]+))?\s*[,}]");
+            return match.Success ? match.Groups[1].Value : null;
         }
 
         private bool Identifier(XAttribute attribute)

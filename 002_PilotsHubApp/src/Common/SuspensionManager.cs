@@ -5,7 +5,7 @@ namespace PilotsHubApp.Common
     using System.IO;
     using System.Runtime.Serialization;
     using System.Threading.Tasks;
-    using Windows.Storage;
+    using PilotsHubApp.DataModel;
     using Windows.UI.Xaml.Controls;
 
     /// <summary>
@@ -48,22 +48,14 @@ namespace PilotsHubApp.Common
         {
             try
             {
-                StorageFile file = null;
-                foreach (var candidate in await ApplicationData.Current.LocalFolder.GetFilesAsync())
+                var localFolder = StorageService.Instance.GetStorageLocation(StorageLocation.LocalFolder);
+                using (Stream inStream = await StorageService.Instance.OpenStreamForReadAsync(Path.Combine(localFolder, SessionStateFilename)))
                 {
-                    if (Path.GetFileName(candidate.Path) == SessionStateFilename)
+                    if (inStream == null)
                     {
-                        file = candidate;
+                        throw new FileNotFoundException("No session state was saved", SessionStateFilename);
                     }
-                }
 
-                if (file == null)
-                {
-                    throw new FileNotFoundException("No session state was saved", SessionStateFilename);
-                }
-
-                using (Stream inStream = await file.OpenStreamForReadAsync())
-                {
                     var serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
                     sessionState = (Dictionary<string, object>)serializer.ReadObject(inStream);
                 }
