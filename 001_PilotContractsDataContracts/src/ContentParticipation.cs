@@ -25,9 +25,13 @@ namespace PilotContracts.DataContracts
         /// <summary>
         /// Values start at 1, so a state left at the default 0 matches no named member.
         /// </summary>
+        [EnumMember]
         Started = 1,
+        [EnumMember]
         InProgress = 2,
+        [EnumMember]
         Completed = 3,
+        [EnumMember]
         Failed = 4
     }
 }
