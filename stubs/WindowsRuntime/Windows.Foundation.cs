@@ -1,7 +1,10 @@
-// Stands in for the Windows Runtime: Windows.Foundation.
+// Stands in for the Windows Runtime: Windows.Foundation, and the AsTask bridge of System.
+using System;
+using System.Threading.Tasks;
+
 namespace Windows.Foundation
 {
-    /// <summary>An asynchronous operation; the stand-in's operations have always finished.</summary>
+    /// <summary>An asynchronous operation; GetResults fails until it has finished, as on the platform.</summary>
     public interface IAsyncOperation<TResult>
     {
         TResult GetResults();
@@ -9,18 +12,33 @@ namespace Windows.Foundation
 
     public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
 
-    internal sealed class CompletedOperation<TResult> : IAsyncOperation<TResult>
+    internal sealed class TaskOperation<TResult> : IAsyncOperation<TResult>
     {
-        private readonly TResult result;
-
-        public CompletedOperation(TResult result)
+        public TaskOperation(Task<TResult> task)
         {
-            this.result = result;
+            Task = task;
         }
+
+        internal Task<TResult> Task { get; }
 
         public TResult GetResults()
         {
-            return result;
+            if (!Task.IsCompleted)
+            {
+                throw new InvalidOperationException("A method was called at an unexpected time.");
+            }
+            return Task.GetAwaiter().GetResult();
+        }
+    }
+}
+
+namespace System
+{
+    public static class WindowsRuntimeSystemExtensions
+    {
+        public static Task<TResult> AsTask<TResult>(this global::Windows.Foundation.IAsyncOperation<TResult> source)
+        {
+            return ((global::Windows.Foundation.TaskOperation<TResult>)source).Task;
         }
     }
 }

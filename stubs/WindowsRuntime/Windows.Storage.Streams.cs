@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Storage.Streams
@@ -59,7 +60,7 @@ namespace Windows.Storage.Streams
         }
     }
 
-    /// <summary>Buffers what is written until StoreAsync writes it to the output stream.</summary>
+    /// <summary>Buffers what is written until StoreAsync writes it to the output stream on the thread pool.</summary>
     public sealed class DataWriter : IDisposable
     {
         private readonly IOutputStream stream;
@@ -79,8 +80,11 @@ namespace Windows.Storage.Streams
         {
             var bytes = buffer.ToArray();
             buffer.Clear();
-            (stream as MemoryOutputStream)?.Write(bytes);
-            return new CompletedOperation<uint>((uint)bytes.Length);
+            return new TaskOperation<uint>(Task.Run(() =>
+            {
+                (stream as MemoryOutputStream)?.Write(bytes);
+                return (uint)bytes.Length;
+            }));
         }
 
         public void Dispose()

@@ -6,7 +6,10 @@ using PilotContracts.DataContracts;
 using PilotsHubApp.DataModel;
 using PilotsHubApp.DataModel.ExternalDataSources.Concrete;
 using PilotsHubApp.DataModel.Mocks;
+using PilotsHubApp.ViewModel;
 using PilotsHubApp.ViewModel.Announcements;
+using PilotsHubApp.ViewModel.Quests;
+using PilotsHubApp.ViewModel.Resources;
 using Xunit;
 
 namespace PilotsHubApp.Tests
@@ -23,18 +26,18 @@ namespace PilotsHubApp.Tests
         }
 
         [Fact]
-        public async Task TypeFilter_AnAnnouncementViewTakesPlainAndFeaturedAnAlertViewOnlyAlerts()
+        public async Task HubSections_TheAnnouncementsTakePlainAndFeaturedTheAlertsOnlyAlerts()
         {
             WriteConfiguration(NetworkStatus.Connected);
             Initialize();
             await ApplicationModel.RefreshNetworkStatusAsync();
             var items = new[] { Item(1, AnnouncementType.Alert), Item(2, AnnouncementType.Announcement), Item(3, AnnouncementType.FeaturedAnnouncement), Item(4, AnnouncementType.Alert) };
-            var service = new PilotServiceMock(null, () => items, null);
+            var service = new PilotServiceMock(() => new PilotQuest[0], () => items, () => new UserSettings());
             var announcements = new AnnouncementsHubViewModel(AnnouncementType.Announcement, service);
             var alerts = new AnnouncementsHubViewModel(AnnouncementType.Alert, service);
+            var hub = new MainPageViewModel(announcements, alerts, new QuestsHubViewModel(service), new ResourcesHubViewModel(service));
 
-            await announcements.LoadAnnouncementsAsync(true);
-            await alerts.LoadAnnouncementsAsync(true);
+            await hub.LoadHubSectionsAsync();
 
             Assert.Equal(new[] { 2, 3 }, announcements.Announcements.Select(a => a.Id));
             Assert.Equal(new[] { 1, 4 }, alerts.Announcements.Select(a => a.Id));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using PilotsHubApp.DataModel;
 using Xunit;
@@ -88,13 +89,14 @@ namespace PilotsHubApp.Tests
         }
 
         [Fact]
-        public void Handlers_WhoseDelegateIsCollectedAreDropped()
+        public void Handlers_WhoseSubscriberIsCollectedAreDroppedAMethodGroupOfALiveOneStays()
         {
             Initialize();
             var calls = new List<string>();
             EventHandler live = (sender, e) => calls.Add("live");
             ApplicationModel.RegisterOnResumedHandler(live);
             RegisterUnreferenced(calls);
+            RegisterMethodGroup();
 
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -102,7 +104,65 @@ namespace PilotsHubApp.Tests
             ApplicationModel.OnResumed();
 
             Assert.Equal(new[] { "live", "live" }, calls);
+            Assert.Equal(2, resumed);
             GC.KeepAlive(live);
+        }
+
+        private int resumed;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RegisterMethodGroup()
+        {
+            ApplicationModel.RegisterOnResumedHandler(this.OnResumed);
+        }
+
+        private void OnResumed(object sender, EventArgs e)
+        {
+            resumed++;
+        }
+
+        [Fact]
+        public void LoadConfig_OnABlockedUiThreadDoesNotWaitForIt()
+        {
+            ApplicationModel.InitializeInternal(new Version(1, 0), new YieldingStorage(), Network, Network, Network, null);
+            ApplicationConfiguration config = null;
+            var uiThread = new Thread(() =>
+            {
+                // Work posted to this thread's context never runs while it is blocked.
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                config = ApplicationModel.LoadConfig();
+            });
+            uiThread.IsBackground = true;
+
+            uiThread.Start();
+
+            Assert.True(uiThread.Join(TimeSpan.FromSeconds(10)), "LoadConfig waited for its own thread");
+            Assert.Equal(NetworkStatus.Unknown, config.InitialNetworkStatus);
+        }
+
+        private sealed class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
+        }
+
+        /// <summary>Storage whose reads finish later, on another thread, as the platform's do.</summary>
+        private sealed class YieldingStorage : IStorageService
+        {
+            public Task CleanupTempFoldersAsync(ulong maximumFileSizeBytes) => throw new NotSupportedException();
+
+            public Task<string> CreateTempFolderAsync(string desiredName) => throw new NotSupportedException();
+
+            public string GetStorageLocation(StorageLocation desiredLocation) => LocalFolder;
+
+            public async Task<Stream> OpenStreamForReadAsync(string fileName)
+            {
+                await Task.Delay(10);
+                return null;
+            }
+
+            public Task<Stream> OpenStreamForWriteAsync(string fileName) => throw new NotSupportedException();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,6 +4,7 @@ using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using PilotsHubApp.Common;
 using PilotsHubApp.DataModel;
@@ -52,6 +53,7 @@ namespace PilotsHubApp.Tests
 
             logger.Log(logger.InfoLogLevel, "started {0}", 1);
             logger.Log("Error", "authentication failed");
+            logger.Log("error", "renewal failed");
             await logger.FlushMessagesAsync();
 
             var folder = Assert.Single(Directory.GetDirectories(TempFolder, "PilotsHubLog.*"));
@@ -60,11 +62,28 @@ namespace PilotsHubApp.Tests
             Assert.Single(all, line => line.EndsWith("started 1"));
             Assert.Single(all, line => line.EndsWith("authentication failed"));
             Assert.Contains("authentication failed", errors);
+            Assert.Contains("renewal failed", errors);
             Assert.DoesNotContain("started", errors);
         }
 
         [Fact]
-        public void Telemetry_EventsCarryTheClientsActivityId()
+        public async Task FileLogger_KeepsFlushingAfterAFlushFails()
+        {
+            var type = typeof(App).Assembly.GetType("PilotsHubApp.Common.FileLogger");
+            var logger = (IFileLogger)Activator.CreateInstance(type, true);
+            var folder = Path.Combine(TempFolder, "PilotsHubLog." + type.GetField("timeLoggerCreated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger));
+            // A file where the log folder goes makes the background flushes fail.
+            File.WriteAllText(folder, "");
+            logger.Log(logger.InfoLogLevel, "kept");
+
+            await Task.Delay(1200);
+            File.Delete(folder);
+
+            await WaitUntil(() => File.Exists(Path.Combine(folder, "PilotsHubLog.txt")) && File.ReadAllText(Path.Combine(folder, "PilotsHubLog.txt")).Contains("kept"), "the next background flush");
+        }
+
+        [Fact]
+        public void Telemetry_EventsCarryTheClientsActivityIdAndTheLoggedMessage()
         {
             var client = TelemetryClient.Instance;
             using (var listener = new PilotsHubListener())
@@ -75,12 +94,15 @@ namespace PilotsHubApp.Tests
                 client.LogStartFetchAnnouncements();
                 client.LogStartAuthenticate();
                 client.LogAnnouncementClicked(7);
+                AppLogger.LogError("User authentication failed", new Exception("no ticket"));
 
                 var events = listener.Events;
-                Assert.Equal(new[] { "PilotsHubStartLaunch", "PilotsHubStartFetchAnnouncements", "PilotsHubStartAuthenticate", "PilotsHubAnnouncementClicked" }, events.Select(e => e.Name));
+                Assert.Equal(new[] { "PilotsHubStartLaunch", "PilotsHubStartFetchAnnouncements", "PilotsHubStartAuthenticate", "PilotsHubAnnouncementClicked", "PilotsHubErrorEvent" }, events.Select(e => e.Name));
                 Assert.NotEqual(Guid.Empty, client.GetActivityId());
                 Assert.All(events, e => Assert.Equal(client.GetActivityId(), e.ActivityId));
                 Assert.Equal(7, events[3].Payload["announcementClicked"]);
+                Assert.Equal("User authentication failed", events[4].Payload["errorMessage"]);
+                Assert.Contains("no ticket", (string)events[4].Payload["args"]);
             }
         }
 

@@ -43,7 +43,7 @@ namespace PilotsHubApp.Common
             }
 
             this.messages = new ConcurrentQueue<LogMessage>();
-            this.storageFiles = new Dictionary<string, StorageFile>();
+            this.storageFiles = new Dictionary<string, StorageFile>(StringComparer.OrdinalIgnoreCase);
             // Starts the periodic flush as soon as the logger exists, so messages logged before
             // any explicit flush still reach disk.
             this.FlushMessagesOnBackgroundThread();
@@ -66,7 +66,14 @@ namespace PilotsHubApp.Common
                while (true)
                {
                    await Task.Delay(500);
-                   await FlushMessagesAsync();
+                   try
+                   {
+                       await FlushMessagesAsync();
+                   }
+                   catch (Exception)
+                   {
+                       // A failed flush must not end the loop, so later messages are still written.
+                   }
                }
            });
         }
@@ -137,8 +144,8 @@ namespace PilotsHubApp.Common
 
             if (!this.storageFiles.ContainsKey(level))
             {
-                // The dictionary key is the level exactly as passed, so "error" and "Error" get
-                // separate entries that map to the same file name.
+                // The dictionary ignores case, as the file name does, so "error" and "Error" share
+                // one entry and one file.
                 this.storageFiles[level] = await this.storageFolder.CreateFileAsync(GenerateLogFileName(level));
             }
         }

@@ -32,9 +32,9 @@ namespace PilotsHubApp.Converters
                         using (var writer = new DataWriter(ms.GetOutputStreamAt(0)))
                         {
                             writer.WriteBytes(bytes);
-                            // The write is completed before SetSource, so the bitmap reads a fully
+                            // The write is waited for before SetSource, so the bitmap reads a fully
                             // populated stream starting from position 0.
-                            writer.StoreAsync().GetResults();
+                            writer.StoreAsync().AsTask().Wait();
                         }
 
                         result.SetSource(ms);

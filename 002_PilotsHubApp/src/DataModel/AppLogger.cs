@@ -95,7 +95,7 @@ namespace PilotsHubApp.DataModel
 
             if((mask & LoggingMask.Telemetry) != 0)
             {
-                telemetryClient.Write("PilotsHubEventInfo", args);
+                telemetryClient.Write("PilotsHubEventInfo", new { message = message, args = string.Join(", ", args) });
             }
         }
 
@@ -131,7 +131,7 @@ namespace PilotsHubApp.DataModel
 
             if ((mask & LoggingMask.Telemetry) != 0)
             {
-                telemetryClient.Write("PilotsHubErrorEvent", args);
+                telemetryClient.Write("PilotsHubErrorEvent", new { errorMessage = message, args = string.Join(", ", args) });
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
@@ -12,6 +13,9 @@ namespace PilotsHubApp.DataModel
         private static object lockObject = new object();
         private static List<WeakReference> networkStatusChangedHandlers = new List<WeakReference>();
         private static List<WeakReference> onResumedHandlers = new List<WeakReference>();
+        // Keeps each registered handler alive for as long as the object it calls lives, so a
+        // handler passed as a method group is not collected while its subscriber is in use.
+        private static ConditionalWeakTable<object, List<EventHandler>> handlerTargets = new ConditionalWeakTable<object, List<EventHandler>>();
 
         private static ApplicationConfiguration cachedConfiguration;
         private static Version version;
@@ -113,7 +117,9 @@ namespace PilotsHubApp.DataModel
                 }
             }
 
-            Task<ApplicationConfiguration> task = LoadConfigAsync();
+            // The load runs on the thread pool, so its continuations never wait for the blocked
+            // calling thread.
+            Task<ApplicationConfiguration> task = Task.Run(() => LoadConfigAsync());
             task.Wait();
             return task.Result;
         }
@@ -197,12 +203,20 @@ namespace PilotsHubApp.DataModel
 
         static public void RegisterNetworkStatusChangedHandler(EventHandler handler)
         {
-            networkStatusChangedHandlers.Add(new WeakReference(handler));
+            lock (lockObject)
+            {
+                handlerTargets.GetOrCreateValue(handler.Target ?? lockObject).Add(handler);
+                networkStatusChangedHandlers.Add(new WeakReference(handler));
+            }
         }
 
         static public void RegisterOnResumedHandler(EventHandler handler)
         {
-            onResumedHandlers.Add(new WeakReference(handler));
+            lock (lockObject)
+            {
+                handlerTargets.GetOrCreateValue(handler.Target ?? lockObject).Add(handler);
+                onResumedHandlers.Add(new WeakReference(handler));
+            }
         }
 
         static public void OnResumed()
@@ -218,12 +232,19 @@ namespace PilotsHubApp.DataModel
         static private void FireEvent(List<WeakReference> handlers)
         {
             // Dead entries are collected first and removed after the loop, because removing from a
-            // List during foreach throws.
+            // List during foreach throws. The loop runs over a copy, so a registration during it
+            // changes nothing here.
             var toRemove = new List<WeakReference>();
-            foreach (var weakRef in handlers)
+            WeakReference[] current;
+            lock (lockObject)
             {
-                // A null target means the handler was collected. Weak references let registration
-                // avoid keeping subscribers alive; such entries are dropped on this pass.
+                current = handlers.ToArray();
+            }
+
+            foreach (var weakRef in current)
+            {
+                // A null target means the handler's subscriber was collected. Weak references let
+                // registration avoid keeping subscribers alive; such entries are dropped on this pass.
                 var handler = weakRef.Target as EventHandler;
                 if (handler != null)
                 {
@@ -237,9 +258,12 @@ namespace PilotsHubApp.DataModel
                 }
             }
 
-            foreach (var handler in toRemove)
+            lock (lockObject)
             {
-                handlers.Remove(handler);
+                foreach (var handler in toRemove)
+                {
+                    handlers.Remove(handler);
+                }
             }
         }
         static private void NetworkService_NetworkStatusChanged(object sender, EventArgs e)

@@ -60,6 +60,7 @@ namespace PilotsHubApp.ViewModel
             {
                 // A forceLoad of false lets a section that already holds data skip the fetch.
                 loadTasks.Add( AnnouncementsHubViewModel.LoadAnnouncementsAsync( forceLoad: false ) );
+                loadTasks.Add( AlertsHubViewModel.LoadAnnouncementsAsync( forceLoad: false ) );
                 loadTasks.Add( QuestsHubViewModel.LoadQuestsAsync( forceLoad: false ) );
                 loadTasks.Add( ResourcesHubViewModel.LoadResourcesAsync() );
             }

@@ -17,7 +17,7 @@ namespace PilotsHubApp.ViewModel.Common
             this.NetworkStatus = ApplicationModel.NetworkStatus;
             networkStatusChangedHandler = new EventHandler(this.NetworkStatusChangedHandler);
             // The handler is registered with the application model and never removed in this
-            // class, so the model keeps each instance alive for as long as it holds the handler.
+            // class; the model holds it weakly, so it keeps no instance alive.
             ApplicationModel.RegisterNetworkStatusChangedHandler(networkStatusChangedHandler);
 
         }
