@@ -16,7 +16,7 @@ namespace PilotsHubApp.Tests
 {
     /// <summary>
     /// Which announcements a hub list takes, which one it features and how many rows it shows,
-    /// and the images embedded in descriptions (issue 4).
+    /// and the images embedded in descriptions.
     /// </summary>
     public class AnnouncementRulesTests : AppState
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// ApplicationModel's configuration load, network status and handler rules (issue 5).
+    /// ApplicationModel's configuration load, network status and handler rules.
     /// </summary>
     public class ApplicationModelRulesTests : AppState
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PilotsHubApp.Tests
 {
-    /// <summary>The data contracts' own serialization (issue 10).</summary>
+    /// <summary>The data contracts' own serialization.</summary>
     public class ContractTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// The converters the pages bind their loading, network, visibility, image and stripe to (issue 4).
+    /// The converters the pages bind their loading, network, visibility, image and stripe to.
     /// </summary>
     public class ConverterTests
     {

@@ -14,7 +14,7 @@ using Written = (string Name, System.Guid ActivityId, System.Collections.Generic
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// Log message formatting, the file logger's files and the telemetry events (issue 5).
+    /// Log message formatting, the file logger's files and the telemetry events.
     /// </summary>
     public class LoggingRulesTests : AppState
     {

@@ -9,7 +9,7 @@ namespace PilotsHubApp.Tests
 {
     /// <summary>
     /// The session state a frame's pages share, restoring without saved state, and the navigation
-    /// parameter reaching LoadState (issue 2).
+    /// parameter reaching LoadState.
     /// </summary>
     public class NavigationRulesTests : AppState
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// The quest page keeps each quest's completion in PilotQuests.xml of the local folder (issue 4).
+    /// The quest page keeps each quest's completion in PilotQuests.xml of the local folder.
     /// </summary>
     public class QuestRulesTests : AppState
     {

@@ -14,8 +14,8 @@ using Request = (string Url, string Authorization, string Accept);
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// The service client's requests and ticket (issue 3), access to content (issue 3) and the
-    /// ticket's renewal (issue 5).
+    /// The service client's requests and ticket, access to content and the
+    /// ticket's renewal.
     /// </summary>
     public class ServiceClientTests : AppState
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace PilotsHubApp.Tests
 {
     /// <summary>
-    /// StorageService's temporary folder limit and missing files (issue 5).
+    /// StorageService's temporary folder limit and missing files.
     /// </summary>
     public class StorageRulesTests : AppState
     {
