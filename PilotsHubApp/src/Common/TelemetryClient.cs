@@ -57,7 +57,7 @@ namespace PilotsHubApp.Common
             _source = new EventSource(eventSourceName, EventSourceSettings.EtwSelfDescribingEventFormat | (EventSourceSettings)2);
             // Every event is tagged with this single keyword. Listeners filtering on other
             // keywords will not see these events.
-            _eventSourceOptions = new EventSourceOptions() { Keywords = (EventKeywords)0x2000000000000 };
+            _eventSourceOptions = new EventSourceOptions() { Keywords = EventKeywords.MicrosoftTelemetry };
 
              _activityId = Guid.NewGuid();
         }

@@ -309,18 +309,18 @@ namespace PilotsHubApp.ViewModel.Announcements
             if (parameters != null)
             {
                 // An item parameter takes precedence over a type parameter.
-                if (parameters.ContainsKey("AnnouncementItem"))
+                if (parameters.ContainsKey(NavigationArgument.AnnouncementItem))
                 {
-                    var item = parameters["AnnouncementItem"] as PilotAlert;
+                    var item = parameters[NavigationArgument.AnnouncementItem] as PilotAlert;
                     if (item != null)
                     {
                         InitializeFromItem(item);
                     }
                 }
-                else if(parameters.ContainsKey("AnnouncementType"))
+                else if(parameters.ContainsKey(NavigationArgument.AnnouncementType))
                 {
                     // The cast throws if the value is not an AnnouncementType.
-                    var type = (AnnouncementType)parameters["AnnouncementType"];
+                    var type = (AnnouncementType)parameters[NavigationArgument.AnnouncementType];
                     
                     this.InitializeFromType(type );
                 }
