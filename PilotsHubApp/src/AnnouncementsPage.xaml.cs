@@ -25,10 +25,9 @@ namespace PilotsHubApp
         {
             this.InitializeComponent();
 
-            var announceType = PilotContracts.DataContracts.AnnouncementType.Announcement;
             // Always built as announcements; the alert view is chosen later from the navigation
             // parameter.
-            viewModel = new AnnouncementsHubViewModel(announceType);
+            viewModel = new AnnouncementsHubViewModel(PilotContracts.DataContracts.AnnouncementType.Announcement);
             this.DataContext = viewModel;
 
             this.navigationHelper = new NavigationHelper(this);
@@ -70,11 +69,11 @@ namespace PilotsHubApp
             {
                 parameters = e.Parameter as IDictionary<string, Object>;
 
-                if (parameters != null && parameters.ContainsKey("AnnouncementType"))
+                if (parameters != null && parameters.ContainsKey(NavigationArgument.AnnouncementType))
                 {
                     // Direct cast: a value under "AnnouncementType" that is not an
                     // AnnouncementType throws here.
-                    annType = (PilotContracts.DataContracts.AnnouncementType)parameters["AnnouncementType"];
+                    annType = (PilotContracts.DataContracts.AnnouncementType)parameters[NavigationArgument.AnnouncementType];
                 }
             }
             

@@ -102,7 +102,6 @@ namespace PilotsHubApp.Common
             if (filePath != null)
             {
                 string folderName = Path.GetDirectoryName(filePath);
-                string fileName = Path.GetFileName(filePath);
                 StorageFolder folder = await StorageFolder.GetFolderFromPathAsync(folderName);
                 var files = await folder.GetFilesAsync();
 
@@ -113,8 +112,7 @@ namespace PilotsHubApp.Common
 
                 if (file != null)
                 {
-                    Stream targetStream = await file.OpenStreamForReadAsync();
-                    return targetStream;
+                    return await file.OpenStreamForReadAsync();
                 }
             }
 
@@ -139,8 +137,7 @@ namespace PilotsHubApp.Common
 
             // ReplaceExisting truncates any file already at this path, so the stream always starts
             // from an empty file.
-            Stream targetStream = await folder.OpenStreamForWriteAsync(fileName, CreationCollisionOption.ReplaceExisting);
-            return targetStream;
+            return await folder.OpenStreamForWriteAsync(fileName, CreationCollisionOption.ReplaceExisting);
         }
 
         /// <summary>

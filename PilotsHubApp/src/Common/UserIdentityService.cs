@@ -124,9 +124,7 @@ namespace PilotsHubApp.Common
         /// </summary>
         private bool TicketIsStale(double hours)
         {
-            var diff = DateTime.Now - _ticketRetrievalTime;
-            var stale = diff > TimeSpan.FromHours(hours);
-            return stale;
+            return DateTime.Now - _ticketRetrievalTime > TimeSpan.FromHours(hours);
         }
 
         private static Lazy<UserIdentityService> instance = new Lazy<UserIdentityService>(() =>

@@ -12,9 +12,7 @@ namespace PilotsHubApp.Styling
         protected override Style SelectStyleCore(object item, DependencyObject container)
         {
             // A new style with no setters is created for every item.
-            Style e = new Style( typeof( ListViewItem ) );
-
-            return e;
+            return new Style( typeof( ListViewItem ) );
         }
     }
 }
