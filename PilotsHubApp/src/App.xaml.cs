@@ -88,10 +88,10 @@ namespace PilotsHubApp
                 }
 
                 await DataModel.ApplicationModel.UserIdentityService.Authenticate();
-                bool IsUserRegistered = await DataModel.ApplicationModel.UserIdentityService.HasAccessToContent();
+                bool isUserRegistered = await DataModel.ApplicationModel.UserIdentityService.HasAccessToContent();
                 // Unregistered users land on the register page, so rootFrame.Content is no longer
                 // null and the hub navigation below is skipped.
-                if (IsUserRegistered.Equals(false) && !rootFrame.Navigate(typeof(PleaseRegisterPage), e.Arguments))
+                if (!isUserRegistered && !rootFrame.Navigate(typeof(PleaseRegisterPage), e.Arguments))
                 {
                     throw new Exception("Failed to navigate to please register page");
                 }

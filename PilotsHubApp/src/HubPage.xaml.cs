@@ -111,16 +111,16 @@ namespace PilotsHubApp
 
         private void AnnouncementItem_Click(object sender, ItemClickEventArgs e)
         {
-            PilotContracts.DataContracts.PilotAlert clickedSection = e.ClickedItem as PilotContracts.DataContracts.PilotAlert;
-            TelemetryClient.Instance.LogAnnouncementClicked(clickedSection.Id);
-            this.Frame.Navigate(typeof(AnnouncementDetailPage), clickedSection);
+            PilotContracts.DataContracts.PilotAlert clickedAnnouncement = e.ClickedItem as PilotContracts.DataContracts.PilotAlert;
+            TelemetryClient.Instance.LogAnnouncementClicked(clickedAnnouncement.Id);
+            this.Frame.Navigate(typeof(AnnouncementDetailPage), clickedAnnouncement);
         }
 
         private void QuestItem_Click(object sender, ItemClickEventArgs e)
         {
-            PilotContracts.DataContracts.PilotQuest clickedSection = e.ClickedItem as PilotContracts.DataContracts.PilotQuest;
-            AppLogger.LogQuestSelectedEvent(clickedSection);
-            this.Frame.Navigate(typeof(QuestPage), clickedSection);
+            PilotContracts.DataContracts.PilotQuest clickedQuest = e.ClickedItem as PilotContracts.DataContracts.PilotQuest;
+            AppLogger.LogQuestSelectedEvent(clickedQuest);
+            this.Frame.Navigate(typeof(QuestPage), clickedQuest);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace PilotsHubApp
             // "AnnouncementType".
             var parameters = new Dictionary<string, object>()
             {
-                { "AnnouncementType", announcementType }
+                { NavigationArgument.AnnouncementType, announcementType }
             };
             this.Frame.Navigate(typeof(AnnouncementsPage), parameters);
         }
@@ -326,8 +326,8 @@ namespace PilotsHubApp
                 this.ResourcesHead.FontFamily = new FontFamily(fontFamilyUI);
                 this.ResourceForums.FontFamily = new FontFamily(fontFamilyUI);
                 this.InsiderProgram.FontFamily = new FontFamily(fontFamilyUI);
-                this.ResourceFAQ.FontFamily = new FontFamily(fontFamilyUI); ;
-                this.ResourceSubmit.FontFamily = new FontFamily(fontFamilyUI); ;
+                this.ResourceFAQ.FontFamily = new FontFamily(fontFamilyUI);
+                this.ResourceSubmit.FontFamily = new FontFamily(fontFamilyUI);
                 this.PrivacyLink.FontFamily = new FontFamily(fontFamilyUI);
                 this.TermsUseLink.FontFamily = new FontFamily(fontFamilyUI);
                 this.FeaturedAnnouncementDetailButton.FontFamily = new FontFamily(fontFamilyUI);

@@ -26,15 +26,14 @@ namespace PilotsHubApp.Controls
 
         public string NavigateUri
         {
-            get { return (string)GetValue(NavigationUriProperty); }
-            set { SetValue(NavigationUriProperty, value); }
+            get { return (string)GetValue(NavigateUriProperty); }
+            set { SetValue(NavigateUriProperty, value); }
         }
 
         /// <summary>
-        /// The registered name "NavigateUri" matches the CLR property, not the field name. Bindings
-        /// must use "NavigateUri".
+        /// Registered as "NavigateUri", the CLR property's name, which bindings must use.
         /// </summary>
-        public static readonly DependencyProperty NavigationUriProperty = DependencyProperty.Register("NavigateUri", typeof(string), typeof(ResourceControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty NavigateUriProperty = DependencyProperty.Register("NavigateUri", typeof(string), typeof(ResourceControl), new PropertyMetadata(null));
 
         public string Description
         {

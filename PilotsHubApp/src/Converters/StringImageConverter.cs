@@ -14,10 +14,10 @@ namespace PilotsHubApp.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            var aux = value as string;
+            var base64Image = value as string;
             var result = new BitmapImage();
 
-            if (string.IsNullOrWhiteSpace(aux))
+            if (string.IsNullOrWhiteSpace(base64Image))
             {
                 result.UriSource = new Uri("ms-appx:///Assets/questfallback.png");
             }
@@ -25,7 +25,7 @@ namespace PilotsHubApp.Converters
             {
                 try
                 {
-                    byte[] bytes = System.Convert.FromBase64String(aux);
+                    byte[] bytes = System.Convert.FromBase64String(base64Image);
 
                     using (var ms = new InMemoryRandomAccessStream())
                     {

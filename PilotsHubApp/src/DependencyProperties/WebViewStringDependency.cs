@@ -9,21 +9,21 @@ namespace PilotsHubApp.DependencyProperties
         /// The attached property is registered under the name "HtmlString", so XAML must use that
         /// name together with these Get/Set accessors.
         /// </summary>
-        public static readonly DependencyProperty HtmlProperty =
+        public static readonly DependencyProperty HtmlStringProperty =
             DependencyProperty.RegisterAttached("HtmlString", typeof(string), typeof(WebViewStringDependency),
-            new PropertyMetadata(null, OnStringHtmlChanged));
+            new PropertyMetadata(null, OnHtmlStringChanged));
 
         public static string GetHtmlString(DependencyObject dependencyObject)
         {
-            return dependencyObject.GetValue(HtmlProperty) as string;
+            return dependencyObject.GetValue(HtmlStringProperty) as string;
         }
 
         public static void SetHtmlString(DependencyObject dependencyObject, string value)
         {
-            dependencyObject.SetValue(HtmlProperty, value);
+            dependencyObject.SetValue(HtmlStringProperty, value);
         }
 
-        private static void OnStringHtmlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArgs)
+        private static void OnHtmlStringChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArgs)
         {
             var view = dependencyObject as WebView;
             // The property can be attached to any element, but only a WebView reacts to it.

@@ -15,7 +15,7 @@ namespace PilotsHubApp.ViewModel.Quests
         private PilotQuest _quest;
         private QuestsHubViewModel _questsHubViewModel;
         private RelayCommand _submitQuestCommand;
-        private PilotQuests _pqs = new PilotQuests();
+        private PilotQuests _questStateTable = new PilotQuests();
         private string _questStateFullPath = string.Empty; 
         
         public QuestPageViewModel()
@@ -46,11 +46,11 @@ namespace PilotsHubApp.ViewModel.Quests
             await SyncQuestsStateBetweenAppAndDiskConfig();
 
             // Get quest from navigation parameter
-            var page = e.NavigationParameter as PilotQuest;
+            var quest = e.NavigationParameter as PilotQuest;
 
             // Throws if the navigation parameter is not a PilotQuest or its Id is not in the
             // loaded list; the page would then stay in the Loading state.
-            Quest = _questsHubViewModel.Quests.First(x => x.Id == page.Id);
+            Quest = _questsHubViewModel.Quests.First(x => x.Id == quest.Id);
             State = LoadingState.Complete;
         }
 
@@ -81,21 +81,21 @@ namespace PilotsHubApp.ViewModel.Quests
         private void InitQuestStateFullPath()
         {
             var storageFolder = StorageService.Instance.GetStorageLocation(StorageLocation.LocalFolder);
-            _questStateFullPath = Path.Combine(storageFolder, "PilotQuests.xml");
+            _questStateFullPath = Path.Combine(storageFolder, ConfigFilesPath.QuestStateFileName);
         }
 
         private void InitQuestStateTable()
         {
             // Runs only once per view model; later loads keep the existing table, which the sync
             // step then rebuilds from the hub.
-            if (_pqs.PilotQuestList.Count > 0)
+            if (_questStateTable.PilotQuestList.Count > 0)
             {
                 return;
             }
 
             foreach (var quest in _questsHubViewModel.Quests)
             {
-                _pqs.PilotQuestList.Add(quest);
+                _questStateTable.PilotQuestList.Add(quest);
             }
         }
 
@@ -125,27 +125,26 @@ namespace PilotsHubApp.ViewModel.Quests
 					if (storageStream != null) 
 					{
 						DataContractSerializer serializer = new DataContractSerializer(typeof(PilotQuests));
-						_pqs = (PilotQuests)serializer.ReadObject(storageStream);
+						_questStateTable = (PilotQuests)serializer.ReadObject(storageStream);
 
 						// When the hub loaded no quests, the saved list becomes the hub's list;
 						// otherwise only the Completed flags are copied onto quests whose Id
 						// matches, and saved quests unknown to the hub are ignored.
 						if (!_questsHubViewModel.Quests.Any())
 						{
-							foreach (PilotQuest quest in _pqs.PilotQuestList)
+							foreach (PilotQuest quest in _questStateTable.PilotQuestList)
 							{
 								_questsHubViewModel.Quests.Add(quest);
 							}
 						}
 						else
 						{
-							foreach (PilotQuest quest in _pqs.PilotQuestList)
+							foreach (PilotQuest quest in _questStateTable.PilotQuestList)
 							{
-								var pq = quest;
-								var questMatch = _questsHubViewModel.Quests.FirstOrDefault(x => x.Id == pq.Id);
+								var questMatch = _questsHubViewModel.Quests.FirstOrDefault(x => x.Id == quest.Id);
 								if (questMatch != null)
 								{
-									questMatch.Completed = pq.Completed;
+									questMatch.Completed = quest.Completed;
 								}
 							}
 						}
@@ -168,7 +167,7 @@ namespace PilotsHubApp.ViewModel.Quests
                 using (var storageStream = await StorageService.Instance.OpenStreamForWriteAsync(_questStateFullPath))
                 {       
                     DataContractSerializer serializer = new DataContractSerializer(typeof(PilotQuests));
-                    serializer.WriteObject(storageStream, _pqs);
+                    serializer.WriteObject(storageStream, _questStateTable);
                 }
             }
             catch (Exception ex)
@@ -187,13 +186,13 @@ namespace PilotsHubApp.ViewModel.Quests
                     DataContractSerializer serializer = new DataContractSerializer(typeof(PilotQuests));                    
                     // The table is refilled with the hub's own quest objects, so completion set on
                     // a hub quest later is the same object the table serializes.
-                    _pqs.PilotQuestList.Clear();
+                    _questStateTable.PilotQuestList.Clear();
                     foreach (PilotQuest quest in _questsHubViewModel.Quests)
                     {
-                        _pqs.PilotQuestList.Add(quest);
+                        _questStateTable.PilotQuestList.Add(quest);
                     }
 
-                    serializer.WriteObject(storageStream, _pqs);
+                    serializer.WriteObject(storageStream, _questStateTable);
                 }
             }
             catch (Exception ex)
@@ -221,10 +220,10 @@ namespace PilotsHubApp.ViewModel.Quests
                     // Both the table entry and the hub entry are marked before writing, because
                     // Find or First throws when the Id is absent and the catch then only logs,
                     // leaving the file unchanged.
-                    _pqs.PilotQuestList.Find(x => x.Id == questId).Completed = true;
+                    _questStateTable.PilotQuestList.Find(x => x.Id == questId).Completed = true;
 					_questsHubViewModel.Quests.First(x => x.Id == questId).Completed = true;
 					
-                    serializer.WriteObject(storageStream, _pqs);					
+                    serializer.WriteObject(storageStream, _questStateTable);					
                 }
             }
             catch (Exception ex)
